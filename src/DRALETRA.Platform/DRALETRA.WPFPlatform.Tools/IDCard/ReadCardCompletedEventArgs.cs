@@ -1,0 +1,19 @@
+using System;
+
+namespace DRALETRA.WPFPlatform.Tools.IDCard
+{
+    public class ReadCardCompletedEventArgs : EventArgs
+    {
+        public string Name { get; set; }
+        public string Gender { get; set; }
+        public string Folk { get; set; }
+        public string BirthDay { get; set; }
+        public string Code { get; set; }
+        public string Address { get; set; }
+        public string Agency { get; set; }
+        public string ExpireStart { get; set; }
+        public string ExpireEnd { get; set; }
+        public string PhotoPath { get; set; }
+        public string Department { get; set; }
+    }
+}
