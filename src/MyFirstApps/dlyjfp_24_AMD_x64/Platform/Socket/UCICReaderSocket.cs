@@ -87,7 +87,7 @@ namespace DRALETRA.Platform.ISocket
                             setPrint(readerCmd.reqid, readerCmd.req_u_id);
                             break;
                         case "close_idcard_reader":
-                            Monitor.Exit(thread);
+                            idCardManager?.Dispose();
                             break;
                         case "printreports"://打印报表
                             printReportsCmd(readerCmd, response);
@@ -625,6 +625,7 @@ namespace DRALETRA.Platform.ISocket
                 int blockIndex = blockInfo.block;
                 bool isWrite = true;//是否写入
                 int writeIndex = 0;//当前写入到哪里了
+                bool trail = false;//下一个字节是GBK汉字的第二个字节
                 while (isWrite)
                 {
                     if (!UCICReader.bolcks.Contains(blockIndex))
@@ -632,7 +633,7 @@ namespace DRALETRA.Platform.ISocket
                         byte[] wirteArray = new byte[16];//每次写入块里面的数据
                         for (int i = 0; i < 16; i++)
                         {
-                            if (writeIndex >= write.Length)//如果超出数据长度,则其余的数据通通置空,退出循环
+                            if (writeIndex >= write.Length || (i == 15 && !trail && write[writeIndex] > 0x7f))//如果超出数据长度或汉字跨块,则其余的数据通通置空,退出循环
                             {
                                 for (int j = 15; j >=i; j--)
                                 {
@@ -640,6 +641,7 @@ namespace DRALETRA.Platform.ISocket
                                 }
                                 break;
                             }
+                            trail = !trail && write[writeIndex] > 0x7f;
                             wirteArray[i] = write[writeIndex];
                             writeIndex++;
                         }
