@@ -34,10 +34,10 @@ namespace dlyjfp.Tests
             Assert.True(shown.WaitOne(60000), "主窗口没有显示");
         }
 
-        public string Url
-        {
-            get { return ConfigurationManager.AppSettings["WebSocketUrl"] + ConfigurationManager.AppSettings["WebSocketPath"]; }
-        }
+        /// <summary>
+        /// 主窗口启动时读的地址(Mono 下打印过后测试线程再读 AppSettings 会是空的)
+        /// </summary>
+        public readonly string Url = ConfigurationManager.AppSettings["WebSocketUrl"] + ConfigurationManager.AppSettings["WebSocketPath"];
 
         public string Device(string name)
         {

@@ -76,14 +76,14 @@ namespace DRALETRA.Code
         public static float DrawTable(Graphics g, Font font, DataTable dataTable, ref int rowIndex, float x, float y, float width, float bottom)
         {
             int columns = Math.Max(dataTable.Columns.Count, 1);
-            float cellWidth = width / columns, rowHeight = font.GetHeight(g) + 2;
+            float cellWidth = width / columns, rowHeight = font.GetHeight(g) + 6;
             for (int row = -1; row == -1 || (rowIndex < dataTable.Rows.Count && y + rowHeight <= bottom); row++)
             {
                 for (int i = 0; i < dataTable.Columns.Count; i++)
                 {
                     string text = row == -1 ? dataTable.Columns[i].ColumnName : dataTable.Rows[rowIndex][i].ToString();
                     g.DrawRectangle(Pens.Black, x + i * cellWidth, y, cellWidth, rowHeight);
-                    g.DrawString(text, font, Brushes.Black, new RectangleF(x + i * cellWidth + 1, y + 1, cellWidth - 2, rowHeight - 1));
+                    g.DrawString(text, font, Brushes.Black, new RectangleF(x + i * cellWidth + 2, y + 3, cellWidth - 4, rowHeight - 3));
                 }
                 if (row != -1)
                 {
