@@ -53,6 +53,7 @@ namespace DRALETRA.Platform
                 dataTable.Load(reader);
             }
             dgvPrintData.DataSource = dataTable;
+            dgvPrintData.AutoResizeColumns();
         }
 
         /// <summary>
