@@ -28,15 +28,10 @@ namespace DRALETRA.Code
         public void Print(DataTable dataTable, string title, string footer)
         {
             int rowIndex = 0;
-            using (PrintDocument pd = new PrintDocument())
+            using (PrintDocument pd = CreateDocument(PrintName))
             using (Font titleFont = new Font(FontName, 14, FontStyle.Bold))
             using (Font font = new Font(FontName, 9))
             {
-                pd.PrintController = new StandardPrintController();
-                if (!string.IsNullOrEmpty(PrintName))
-                {
-                    pd.PrinterSettings.PrinterName = PrintName;
-                }
                 pd.PrintPage += (sender, e) =>
                 {
                     Graphics g = e.Graphics;
@@ -68,6 +63,20 @@ namespace DRALETRA.Code
                 };
                 pd.Print();
             }
+        }
+
+        /// <summary>
+        /// 不弹进度框的打印文档，打印机名称为空时用默认打印机
+        /// </summary>
+        public static PrintDocument CreateDocument(string printName)
+        {
+            PrintDocument pd = new PrintDocument();
+            pd.PrintController = new StandardPrintController();
+            if (!string.IsNullOrEmpty(printName))
+            {
+                pd.PrinterSettings.PrinterName = printName;
+            }
+            return pd;
         }
 
         /// <summary>

@@ -48,14 +48,8 @@ namespace DRALETRA.Code.PrintManager
         public void Run()
         {
             int page = 0;
-            using (PrintDocument pd = new PrintDocument())
+            using (PrintDocument pd = PrintTableHelper.CreateDocument(Printer != null && !string.IsNullOrEmpty(Printer.printName) ? Printer.printName : PrintName))
             {
-                pd.PrintController = new StandardPrintController();
-                string printName = Printer != null && !string.IsNullOrEmpty(Printer.printName) ? Printer.printName : PrintName;
-                if (!string.IsNullOrEmpty(printName))
-                {
-                    pd.PrinterSettings.PrinterName = printName;
-                }
                 if (PrintCount > 0)
                 {
                     pd.PrinterSettings.Copies = (short)PrintCount;
