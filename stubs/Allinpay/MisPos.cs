@@ -13,6 +13,11 @@ namespace ALLINPAY
         /// </summary>
         public static bool Approve { get; set; }
 
+        /// <summary>
+        /// 最近一笔交易请求的金额(分，12位)，只供测试查看
+        /// </summary>
+        public static string Amount { get; private set; }
+
         private static int serial;
 
         /// <summary>
@@ -27,6 +32,7 @@ namespace ALLINPAY
                 return -1;
             }
             string transType = req.Get("TransType");
+            Amount = req.Get("Amount");
             if (req.Get("CardType") != "01" || (transType != "2" && transType != "4"))
             {
                 return Reject(resp, "12", "无效交易");

@@ -24,6 +24,9 @@ namespace dlyjfp.Tests
                 Assert.Equal(5, (int)answer["code"]);
                 Assert.Equal("不予承兑", (string)answer["msg"]);
                 Assert.Equal("", (string)answer["data"]);
+
+                client.Ask(new { cmd = "allinpayPos", reqid = "pay1", data = new[] { "0.29" } });
+                Assert.Equal("000000000029", MisPos.Amount);
             }
         }
 
@@ -46,6 +49,9 @@ namespace dlyjfp.Tests
 
                     refund = client.Ask(new { cmd = "alipayPosRefund", reqid = "pay3", data = new[] { "12.34", trans[0] + "||" } });
                     Assert.Equal(221, (int)refund["code"]);
+
+                    client.Ask(new { cmd = "alipayPosRefund", reqid = "pay4", data = new[] { "1.15", (string)paid["data"] } });
+                    Assert.Equal("000000000115", MisPos.Amount);
                 }
             }
             finally

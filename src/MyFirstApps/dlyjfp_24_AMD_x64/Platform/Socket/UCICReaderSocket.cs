@@ -1066,7 +1066,7 @@ namespace DRALETRA.Platform.ISocket
         private void allinpayPos(double amount, UCICReaderCmd readerCmd, Response response)
         {
             LogHelper.WriteLog(readerCmd.cmd);
-            string f_Amount = string.Format("{0:000000000000}", Math.Truncate(amount * 100));
+            string f_Amount = string.Format("{0:000000000000}", Math.Round(amount * 100));
             string transid = "";
             string HostserialNumber = "";
             string transDate = "";
@@ -1106,7 +1106,7 @@ namespace DRALETRA.Platform.ISocket
 
         private void allinpayPosRefund(double amount, string transid, string HostserialNumber, string transDate, UCICReaderCmd readerCmd, Response response)
         {
-            string f_Amount = string.Format("{0:000000000000}", Math.Truncate(amount * 100));
+            string f_Amount = string.Format("{0:000000000000}", Math.Round(amount * 100));
 
             MisPos misPos = new MisPos();
             ResponseData responseData = new ResponseData();
