@@ -9,6 +9,7 @@ namespace Shell32
 	public interface FolderItem
 	{
 		// Properties
+		void _VtblGap1_2();
 		[System.Runtime.InteropServices.DispId(0)]
 		string Name
 		{
@@ -21,6 +22,7 @@ namespace Shell32
 		}
 
 		// Methods
+		void _VtblGap2_11();
 		[System.Runtime.InteropServices.DispId(0x6002000F)]
 		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
@@ -33,6 +35,7 @@ namespace Shell32
 	public interface FolderItemVerb
 	{
 		// Properties
+		void _VtblGap1_2();
 		[System.Runtime.InteropServices.DispId(0)]
 		string Name
 		{
@@ -52,6 +55,7 @@ namespace Shell32
 	public interface FolderItemVerbs : System.Collections.IEnumerable
 	{
 		// Methods
+		void _VtblGap1_4();
 		[System.Runtime.InteropServices.DispId(-4)]
 		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.CustomMarshaler, MarshalType="System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
