@@ -62,6 +62,10 @@ namespace dlyjfp.Tests
             Assert.Contains("成人票280", text);
             Assert.Contains("儿童票140", text);
             Assert.Contains("操作员：张三", text);
+
+            object[] tableFirst = { ReceiptModer[2], ReceiptModer[0], ReceiptModer[1], ReceiptModer[3] };
+            text = Print(1, new { cmd = "printGReceipt", printData = Orders, rprintmoder = tableFirst, printset = "", employeeName = "张三" }, "成功打印回执单")[0];
+            Assert.Contains("成人票280", text);
         }
 
         [Fact]

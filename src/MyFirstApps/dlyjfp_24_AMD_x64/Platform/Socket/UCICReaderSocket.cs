@@ -942,7 +942,7 @@ namespace DRALETRA.Platform.ISocket
         private void printReceiptCmd(UCICReaderCmd readerCmd, Response response)
         {
             int number = 0;
-            var isTable = false;
+            var isTable = readerCmd.rprintmoder.FirstOrDefault()?.type == "table";//表格已在首位
             List<UUOrder> orders = readerCmd.printData;
             foreach (var item in readerCmd.rprintmoder)
             {
@@ -972,7 +972,7 @@ namespace DRALETRA.Platform.ISocket
         private void printGReceiptCmd(UCICReaderCmd readerCmd, Response response)
         {
             int number = 0;
-            var isTable = false;
+            var isTable = readerCmd.rprintmoder.FirstOrDefault()?.type == "table";//表格已在首位
             List<UUOrder> orders = readerCmd.printData;
             foreach (var item in readerCmd.rprintmoder)
             {
