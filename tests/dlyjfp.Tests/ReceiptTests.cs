@@ -78,7 +78,7 @@ namespace dlyjfp.Tests
             };
             var moder = new object[]
             {
-                new { name = "title", type = "text", text = "电子发票", x = 30, y = 20, fontSize = 14 },
+                new { type = "text", text = "电子发票", x = 30, y = 20, fontSize = 14 },
                 new { name = "invoiceno", text = "发票号码：", x = 30, y = 50 },
                 new { name = "buyername", text = "购买方：", x = 30, y = 70 },
                 new { name = "lowtotalfee", text = "合计(小写)：", x = 30, y = 90 },

@@ -1027,7 +1027,7 @@ namespace DRALETRA.Platform.ISocket
             List<UUInvoice> invoices = readerCmd.invoiceData;
             foreach (var item in readerCmd.rprintmoder)
             {
-                if (item.name.Equals("lowtotalfee") && number != 0)//换至首位
+                if ("lowtotalfee".Equals(item.name) && number != 0)//换至首位
                 {
                     UUreport ss = null;
                     readerCmd.rprintmoder.Add(ss);
