@@ -84,7 +84,7 @@ namespace DRALETRA.Platform.ISocket
                             printTicketCmd(readerCmd,response);
                             break;
                         case "readprint"://读取打印机名称
-                            setPrint(readerCmd.reqid, readerCmd.req_u_id);
+                            readPrint(readerCmd.reqid, readerCmd.req_u_id);
                             break;
                         case "close_idcard_reader":
                             idCardManager?.Dispose();
@@ -127,12 +127,12 @@ namespace DRALETRA.Platform.ISocket
                             Send(Newtonsoft.Json.JsonConvert.SerializeObject(response));
                             break;
                         case "alipayPosRefund":
-                            double amount1 = Convert.ToDouble(readerCmd.data[0]);
+                            double refundAmount = Convert.ToDouble(readerCmd.data[0]);
                             string[] tranItem = readerCmd.data[1].Split('|');
                             string transid = tranItem[0];
                             string HostserialNumber = tranItem[1];
                             string transDate = tranItem[2];
-                            allinpayPosRefund(amount1, transid, HostserialNumber, transDate, readerCmd, response);
+                            allinpayPosRefund(refundAmount, transid, HostserialNumber, transDate, readerCmd, response);
                             break;
                         default:
                             break;
@@ -260,9 +260,9 @@ namespace DRALETRA.Platform.ISocket
         /// <param name="reqid"></param>
         /// <param name="orderTicket"></param>
         /// <param name="szTicketModer"></param>
-        /// <param name="szPrintName"></param>
+        /// <param name="szPrintConfig"></param>
         /// <param name="ordernum">返回生成订单的编号</param>
-        public void printTicket(string reqid, UUOrder orderTicket, string szTicketModer, string szPrintName, ref string ordernum, string sendId = "")
+        public void printTicket(string reqid, UUOrder orderTicket, string szTicketModer, string szPrintConfig, ref string ordernum, string sendId = "")
         {
             Response response = new Response();
             response.type = "printticket";
@@ -299,7 +299,7 @@ namespace DRALETRA.Platform.ISocket
             {
                 ordernum = orderTicket.UUordernum;
                 OrderPrintManager orderPrint = new OrderPrintManager(item.Ticket, orderTicket, item.TicketsPrintWay, item.PrintName, 1);
-                orderPrint.Printer = InitPrintSet(szPrintName);
+                orderPrint.Printer = InitPrintSet(szPrintConfig);
                 SQLiteClass.addMessage(@"UPDATE printData SET  printName='" + SqlEscape(orderPrint.Printer.printName) + "' where reqid= '" + SqlEscape(reqid) + "' and UniqueId = " + UniqueId + "", SQLiteClass.SQLiteconn);//更新printData表的printName信息
                 response.data = Newtonsoft.Json.JsonConvert.SerializeObject(orderPrint);
                 orderPrint.Run();
@@ -317,7 +317,7 @@ namespace DRALETRA.Platform.ISocket
             DataTable dataTable = new DataTable();
 
             int number = 0;
-            string o1 = "";
+            string title = "";
             foreach (var item in readerCmd.reportData)
             {
                 number++;
@@ -325,7 +325,7 @@ namespace DRALETRA.Platform.ISocket
                 {
                     for (int i = 0; i < item.Value.Count; i++)
                     {
-                        o1 += item.Value[i].ToString() + "  ";
+                        title += item.Value[i].ToString() + "  ";
                     }
                 }
                 else if (number == 2)
@@ -351,7 +351,7 @@ namespace DRALETRA.Platform.ISocket
 
             PrintTableHelper printTableHelper = new PrintTableHelper();
             printTableHelper.EnablePrintTime = true;
-            printTableHelper.Print(dataTable, o1, "");
+            printTableHelper.Print(dataTable, title, "");
             response.type = "printreports";
             response.code = 200;
             response.msg = "成功打印报表";
@@ -432,8 +432,8 @@ namespace DRALETRA.Platform.ISocket
             {
                 StringBuilder sb = new StringBuilder();
                 byte[] bPsk = { 0xff, 0xff, 0xff, 0xff, 0xff, 0xff };
-                byte bsize = 1; //块密码(密码B)
-                v = UCICReader.GuoHe_ICReader_ReadBlock(blockInfo.block, bsize, bPsk, sb);
+                byte keyType = 1; //块密码(密码B)
+                v = UCICReader.GuoHe_ICReader_ReadBlock(blockInfo.block, keyType, bPsk, sb);
                 if (v == 0)
                 {
                     response.code = 200;
@@ -485,7 +485,7 @@ namespace DRALETRA.Platform.ISocket
             if (v == 0)
             {
                 byte[] bPsk = { 0xff, 0xff, 0xff, 0xff, 0xff, 0xff };
-                byte bsize = 1; //块密码(密码B)
+                byte keyType = 1; //块密码(密码B)
                 int blockIndex = blockInfo.block;
                 bool isRead = true;//是否读取
                 StringBuilder sbData = new StringBuilder();//保存卡里面的数据
@@ -494,7 +494,7 @@ namespace DRALETRA.Platform.ISocket
                     if (!UCICReader.bolcks.Contains(blockIndex))
                     {
                         StringBuilder sb = new StringBuilder();
-                        v = UCICReader.GuoHe_ICReader_ReadBlock(blockIndex, bsize, bPsk, sb);
+                        v = UCICReader.GuoHe_ICReader_ReadBlock(blockIndex, keyType, bPsk, sb);
                         if (v == 0)
                         {
                             if (sb.Length > 0)
@@ -563,8 +563,8 @@ namespace DRALETRA.Platform.ISocket
             {
                 byte[] write = Encoding.GetEncoding("GBK").GetBytes(blockInfo.data);
                 byte[] bPsk = { 0xff, 0xff, 0xff, 0xff, 0xff, 0xff };
-                byte bsize = 1; //块密码(密码B)
-                v = UCICReader.GuoHe_ICReader_WriteBlock(blockInfo.block, bsize, bPsk, write);
+                byte keyType = 1; //块密码(密码B)
+                v = UCICReader.GuoHe_ICReader_WriteBlock(blockInfo.block, keyType, bPsk, write);
                 if (v == 0)
                 {
                     response.code = 200;
@@ -621,7 +621,7 @@ namespace DRALETRA.Platform.ISocket
             {
                 byte[] write = Encoding.GetEncoding("GBK").GetBytes(blockInfo.data);
                 byte[] bPsk = { 0xff, 0xff, 0xff, 0xff, 0xff, 0xff };
-                byte bsize = 1; //块密码(密码B)
+                byte keyType = 1; //块密码(密码B)
                 int blockIndex = blockInfo.block;
                 bool isWrite = true;//是否写入
                 int writeIndex = 0;//当前写入到哪里了
@@ -630,22 +630,22 @@ namespace DRALETRA.Platform.ISocket
                 {
                     if (!UCICReader.bolcks.Contains(blockIndex))
                     {
-                        byte[] wirteArray = new byte[16];//每次写入块里面的数据
+                        byte[] writeArray = new byte[16];//每次写入块里面的数据
                         for (int i = 0; i < 16; i++)
                         {
                             if (writeIndex >= write.Length || (i == 15 && !trail && write[writeIndex] > 0x7f))//如果超出数据长度或汉字跨块,则其余的数据通通置空,退出循环
                             {
                                 for (int j = 15; j >=i; j--)
                                 {
-                                    wirteArray[j] = 0;
+                                    writeArray[j] = 0;
                                 }
                                 break;
                             }
                             trail = !trail && write[writeIndex] > 0x7f;
-                            wirteArray[i] = write[writeIndex];
+                            writeArray[i] = write[writeIndex];
                             writeIndex++;
                         }
-                        v = UCICReader.GuoHe_ICReader_WriteBlock(blockIndex, bsize, bPsk, wirteArray);
+                        v = UCICReader.GuoHe_ICReader_WriteBlock(blockIndex, keyType, bPsk, writeArray);
                         if (v != 0)
                         {
                             isWrite = false;
@@ -734,9 +734,9 @@ namespace DRALETRA.Platform.ISocket
         /// <param name="reqid"></param>
         /// <param name="data"></param>
         /// <param name="szTicketModer"></param>
-        /// <param name="szPrintName"></param>
+        /// <param name="szPrintConfig"></param>
         /// <param name="ordernum">返回生成订单的编号</param>
-        private void printTicket(string reqid, string data, string szTicketModer, string szPrintName, ref string ordernum,string sendId="")
+        private void printTicket(string reqid, string data, string szTicketModer, string szPrintConfig, ref string ordernum,string sendId="")
         {
             Response response = new Response();
             response.type = "printticket";
@@ -795,7 +795,7 @@ namespace DRALETRA.Platform.ISocket
                 orderTicket = Newtonsoft.Json.JsonConvert.DeserializeObject<UUOrder>(HttpUtility.UrlDecode(data));
                 ordernum = orderTicket.UUordernum;
                 OrderPrintManager orderPrint = new OrderPrintManager(item.Ticket, orderTicket, item.TicketsPrintWay, item.PrintName, 1);
-                orderPrint.Printer = InitPrintSet(szPrintName);
+                orderPrint.Printer = InitPrintSet(szPrintConfig);
                 SQLiteClass.addMessage(@"UPDATE printData SET  printName='" + SqlEscape(orderPrint.Printer.printName) + "' where reqid= '" + SqlEscape(reqid) + "' and UniqueId = " + UniqueId + "", SQLiteClass.SQLiteconn);//更新printData表的printName信息
                 response.data = Newtonsoft.Json.JsonConvert.SerializeObject(orderPrint);
                 orderPrint.Run();
@@ -833,7 +833,7 @@ namespace DRALETRA.Platform.ISocket
         /// <summary>
         /// 获取打印机名称
         /// </summary>
-        private void setPrint(string reqid, string sendId = "")
+        private void readPrint(string reqid, string sendId = "")
         {
             Response response = new Response();
             response.type = "readprint";
@@ -893,7 +893,7 @@ namespace DRALETRA.Platform.ISocket
             dataTable.AcceptChanges();
 
             bool isCaption = true;
-            string o1 = "";
+            string title = "";
             foreach (var item in readerCmd.banjieData)
             {
                 if (item.Value != null && item.Value.Count > 0)
@@ -903,7 +903,7 @@ namespace DRALETRA.Platform.ISocket
                         isCaption = false;
                         for (int i = 0; i < item.Value.Count; i++)
                         {
-                            o1 += item.Value[i].ToString() + "  ";
+                            title += item.Value[i].ToString() + "  ";
                         }
                     }
                     else
@@ -924,8 +924,8 @@ namespace DRALETRA.Platform.ISocket
             PrintTableHelper printTableHelper = new PrintTableHelper();
             printTableHelper.PrintName = InitPrintSet(readerCmd.printset).printName;
             printTableHelper.EnablePrintTime = false;
-            string o2 = @"        财务人：                         复核人：                              制表人：            打印时间：" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            printTableHelper.Print(dataTable, o1, o2);
+            string footer = @"        财务人：                         复核人：                              制表人：            打印时间：" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            printTableHelper.Print(dataTable, title, footer);
             response.type = "printBanjiePort";
             response.code = 200;
             response.msg = "成功打印班结";
@@ -997,18 +997,18 @@ namespace DRALETRA.Platform.ISocket
             Send(Newtonsoft.Json.JsonConvert.SerializeObject(response));
         }
 
-        private void printReceipt(UUOrder orderReport, List<UUOrder> orders, List<UUreport> szReportModer, string szPrintName, bool isTable, string employeeName)
+        private void printReceipt(UUOrder orderReport, List<UUOrder> orders, List<UUreport> szReportModer, string szPrintConfig, bool isTable, string employeeName)
         {
-            PrinterSet printerSet = InitPrintSet(szPrintName);
+            PrinterSet printerSet = InitPrintSet(szPrintConfig);
             string printName = printerSet.printName;
             ReportPrintManager printManager = new ReportPrintManager(
                     szReportModer, orderReport, orders, printName, printerSet, 0, isTable, employeeName);
             printManager.Printer = printerSet;
             printManager.Run();
         }
-        private void printGReceipt(List<UUOrder> orders, List<UUreport> szReportModer, string szPrintName, bool isTable, string employeeName)
+        private void printGReceipt(List<UUOrder> orders, List<UUreport> szReportModer, string szPrintConfig, bool isTable, string employeeName)
         {
-            PrinterSet printerSet = InitPrintSet(szPrintName);
+            PrinterSet printerSet = InitPrintSet(szPrintConfig);
             string printName = printerSet.printName;
             ReportPrintGManager printManager = new ReportPrintGManager(
                     szReportModer, orders, printName, printerSet, 0, isTable, employeeName);
@@ -1049,9 +1049,9 @@ namespace DRALETRA.Platform.ISocket
             response.req_u_id = readerCmd.req_u_id;
             Send(Newtonsoft.Json.JsonConvert.SerializeObject(response));
         }
-        private void printInvoice(UUInvoice invoice, List<UUreport> szReportModer, string szPrintName, string employeeName)
+        private void printInvoice(UUInvoice invoice, List<UUreport> szReportModer, string szPrintConfig, string employeeName)
         {
-            PrinterSet printerSet = InitPrintSet(szPrintName);
+            PrinterSet printerSet = InitPrintSet(szPrintConfig);
             string printName = printerSet.printName;
             InvoicePrintManager printManager = new InvoicePrintManager(
                     szReportModer, invoice, printName, printerSet, 0, employeeName);
@@ -1080,9 +1080,9 @@ namespace DRALETRA.Platform.ISocket
             requestData.PutValue(AllinPayConstans.Amount, f_Amount);
             object requestObj = requestData;
             object responseObj = responseData;
-            int ii = misPos.TransProcess(ref requestObj, ref responseObj);
+            int result = misPos.TransProcess(ref requestObj, ref responseObj);
             string RejCode = responseData.GetValue(AllinPayConstans.RejCode);
-            if (RejCode == "00" && ii == 0)
+            if (RejCode == "00" && result == 0)
             {
                 response.code = 200;
                 HostserialNumber = responseData.GetValue("HostserialNumber");
@@ -1120,9 +1120,9 @@ namespace DRALETRA.Platform.ISocket
            
             object requestObj = requestData;
             object responseObj = responseData;
-            int ii = misPos.TransProcess(ref requestObj, ref responseObj);
+            int result = misPos.TransProcess(ref requestObj, ref responseObj);
             string RejCode = responseData.GetValue(AllinPayConstans.RejCode);
-            if (RejCode == "00" && ii == 0)
+            if (RejCode == "00" && result == 0)
             {
                 response.code = 200;
                 transid = responseData.GetValue("transid");//交易号可以当做标志退款的
