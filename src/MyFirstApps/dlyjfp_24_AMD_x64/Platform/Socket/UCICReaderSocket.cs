@@ -491,7 +491,7 @@ namespace DRALETRA.Platform.ISocket
                 StringBuilder sbData = new StringBuilder();//保存卡里面的数据
                 while (isRead)
                 {
-                    if (!UCICReader.bolcks.Contains(blockIndex))
+                    if (!UCICReader.blocks.Contains(blockIndex))
                     {
                         StringBuilder sb = new StringBuilder();
                         v = UCICReader.GuoHe_ICReader_ReadBlock(blockIndex, keyType, bPsk, sb);
@@ -628,7 +628,7 @@ namespace DRALETRA.Platform.ISocket
                 bool trail = false;//下一个字节是GBK汉字的第二个字节
                 while (isWrite)
                 {
-                    if (!UCICReader.bolcks.Contains(blockIndex))
+                    if (!UCICReader.blocks.Contains(blockIndex))
                     {
                         byte[] writeArray = new byte[16];//每次写入块里面的数据
                         for (int i = 0; i < 16; i++)

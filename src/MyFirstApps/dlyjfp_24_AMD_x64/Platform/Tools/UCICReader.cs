@@ -13,7 +13,7 @@ namespace DRALETRA.Platform.Tools
         /// <summary>
         /// 不存数据的块：0块(厂商块)和每个扇区的控制块
         /// </summary>
-        public static List<int> bolcks = new List<int> { 0, 3, 7, 11, 15, 19, 23, 27, 31, 35, 39, 43, 47, 51, 55, 59, 63 };
+        public static List<int> blocks = new List<int> { 0, 3, 7, 11, 15, 19, 23, 27, 31, 35, 39, 43, 47, 51, 55, 59, 63 };
 
         [DllImport("GuoHe_ICReader.dll")]
         static extern int GuoHe_ICReader_Open();
