@@ -814,8 +814,7 @@ namespace DRALETRA.Platform.ISocket
                     //反序列化
                     printSet = JsonUtil.ParseObjectFromJson<PrinterSet>(szPrintConfig);
                     PrintDocument pd = new PrintDocument();
-                    StandardPrintController standardPrintController = new StandardPrintController();
-                    pd.PrintController = standardPrintController;
+                    pd.PrintController = new StandardPrintController();
                     if (string.IsNullOrEmpty(printSet.printName))
                     {
                         pd.PrinterSettings.PrinterName = pd.DefaultPageSettings.PrinterSettings.PrinterName;
@@ -948,8 +947,7 @@ namespace DRALETRA.Platform.ISocket
             {
                 if (item.type == "table" && number!=0)//换至首位
                 {
-                    UUreport ss = null;
-                    readerCmd.rprintmoder.Add(ss);
+                    readerCmd.rprintmoder.Add(null);
                     readerCmd.rprintmoder[readerCmd.rprintmoder.Count() - 1] = readerCmd.rprintmoder[0];
                     readerCmd.rprintmoder[0] = readerCmd.rprintmoder[number];
                     readerCmd.rprintmoder[number] = readerCmd.rprintmoder[readerCmd.rprintmoder.Count() - 1];
@@ -978,8 +976,7 @@ namespace DRALETRA.Platform.ISocket
             {
                 if (item.type == "table" && number != 0)//换至首位
                 {
-                    UUreport ss = null;
-                    readerCmd.rprintmoder.Add(ss);
+                    readerCmd.rprintmoder.Add(null);
                     readerCmd.rprintmoder[readerCmd.rprintmoder.Count() - 1] = readerCmd.rprintmoder[0];
                     readerCmd.rprintmoder[0] = readerCmd.rprintmoder[number];
                     readerCmd.rprintmoder[number] = readerCmd.rprintmoder[readerCmd.rprintmoder.Count() - 1];
@@ -1029,8 +1026,7 @@ namespace DRALETRA.Platform.ISocket
             {
                 if ("lowtotalfee".Equals(item.name) && number != 0)//换至首位
                 {
-                    UUreport ss = null;
-                    readerCmd.rprintmoder.Add(ss);
+                    readerCmd.rprintmoder.Add(null);
                     readerCmd.rprintmoder[readerCmd.rprintmoder.Count() - 1] = readerCmd.rprintmoder[0];
                     readerCmd.rprintmoder[0] = readerCmd.rprintmoder[number];
                     readerCmd.rprintmoder[number] = readerCmd.rprintmoder[readerCmd.rprintmoder.Count() - 1];
