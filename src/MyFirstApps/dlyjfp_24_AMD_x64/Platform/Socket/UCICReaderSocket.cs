@@ -1081,9 +1081,9 @@ namespace DRALETRA.Platform.ISocket
             if (RejCode == "00" && result == 0)
             {
                 response.code = 200;
-                HostserialNumber = responseData.GetValue("HostserialNumber");
-                transid = responseData.GetValue("transid");
-                transDate = responseData.GetValue("TransDate");
+                HostserialNumber = responseData.GetValue(AllinPayConstans.HostserialNumber);
+                transid = responseData.GetValue(AllinPayConstans.transid);
+                transDate = responseData.GetValue(AllinPayConstans.TransDate);
                 response.msg = "支付成功!";
                 response.data = transid+"|"+ HostserialNumber + "|"+ transDate;
                 LogHelper.WriteLog("RejCode:" + RejCode+"|transid:"+transid+"|HostserialNumber:"+ HostserialNumber + "|transDate:"+ transDate);
@@ -1121,7 +1121,7 @@ namespace DRALETRA.Platform.ISocket
             if (RejCode == "00" && result == 0)
             {
                 response.code = 200;
-                transid = responseData.GetValue("transid");//交易号可以当做标志退款的
+                transid = responseData.GetValue(AllinPayConstans.transid);//交易号可以当做标志退款的
                 response.msg = "支付成功!";
                 response.data = transid;
             }
