@@ -53,7 +53,7 @@ namespace DRALETRA.WPFPlatform.Tools.IDCard
             Int32 i;
             for (i = 1001; i <= 1016; i++)
             {
-                RetStatus = Int32.Parse(InitComm((Int32)i).ToString());
+                RetStatus = InitComm(i);
                 if (RetStatus == 1)
                 {
                     break;

@@ -155,7 +155,7 @@ namespace DRALETRA.WPFPlatform.Tools.IDCard
                 return;
             }
             st = Syn_OpenPort(m_iPort);     //打开端口
-            IDXZXCardReader.IDCardData mIDCardData = new IDXZXCardReader.IDCardData();      //实例
+            IDCardData mIDCardData = new IDCardData();      //实例
             //安全性文字信息读取
             if (st == 0)   //st=0 端口打开成功
             {
@@ -202,15 +202,15 @@ namespace DRALETRA.WPFPlatform.Tools.IDCard
             }
 
             ReadCardCompletedEventArgs args = new ReadCardCompletedEventArgs();
-            args.Code = Card_Code.ToString().Trim();
-            args.Name = Card_Name.ToString().Trim();
-            args.Gender = Card_Gender.ToString().Trim();
-            args.Folk = Card_Folk.ToString().Trim();
-            args.BirthDay = Card_BirthDay.ToString().Trim();
-            args.Address = Card_Address.ToString().Trim();
-            args.Agency = Card_Agency.ToString().Trim();
-            args.ExpireStart = Card_ExpireStart.ToString().Trim();
-            args.ExpireEnd = Card_ExpireEnd.ToString().Trim();
+            args.Code = Card_Code.Trim();
+            args.Name = Card_Name.Trim();
+            args.Gender = Card_Gender.Trim();
+            args.Folk = Card_Folk.Trim();
+            args.BirthDay = Card_BirthDay.Trim();
+            args.Address = Card_Address.Trim();
+            args.Agency = Card_Agency.Trim();
+            args.ExpireStart = Card_ExpireStart.Trim();
+            args.ExpireEnd = Card_ExpireEnd.Trim();
             args.PhotoPath = Environment.CurrentDirectory + @"\photo.bmp";
             Syn_ClosePort(m_iPort);
             if (this.ReadCardCompleted != null)
