@@ -65,7 +65,7 @@ namespace DRALETRA.WPFPlatform.Tools.IDCard
             return idCard;
 
         }
-        private void ClearIDCardTimer()
+        private void AbortThread()
         {
             if (thread != null)
             {
@@ -75,7 +75,7 @@ namespace DRALETRA.WPFPlatform.Tools.IDCard
 
         public void Dispose()
         {
-            ClearIDCardTimer();
+            AbortThread();
         }
     }
 }

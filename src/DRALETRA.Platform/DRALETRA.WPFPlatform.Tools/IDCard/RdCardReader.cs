@@ -28,19 +28,19 @@ namespace DRALETRA.WPFPlatform.Tools.IDCard
         {
             //遍历端口，从1001到1016
             int port = 0;
-            bool initReslut = false;
+            bool initResult = false;
             for (int i = 1001; i <= 1016; i++)
             {
-                initReslut = this.InitCom(i);
+                initResult = this.InitCom(i);
 
-                if (initReslut)
+                if (initResult)
                 {
                     port = i;
                     break;
                 }
             }
 
-            if (!initReslut)
+            if (!initResult)
             {
                 if (this.OnError != null)
                 {     //提示连接失败
@@ -120,20 +120,19 @@ namespace DRALETRA.WPFPlatform.Tools.IDCard
                     pCmd = 0x44;
                     parg0 = nPort;
                     parg1 = 8811;
-                    ASCIIEncoding ss = new ASCIIEncoding();
-                    byte[] path = ss.GetBytes(DRALETRA.Platform.Tools.Common.GetCurrentDirectory() + "\\a\0");
+                    byte[] path = Encoding.ASCII.GetBytes(DRALETRA.Platform.Tools.Common.GetCurrentDirectory() + "\\a\0");
                     rc = UCommand1(ref pCmd, ref parg0, ref parg1, path);
                     if (rc == 62171)
                     {
                         Beep(2047, 200);
                         ReadCardCompletedEventArgs  args = new ReadCardCompletedEventArgs();
 
-                        var path2 = Environment.CurrentDirectory + @"\wz.txt";
-                        if (!System.IO.File.Exists(path2))
+                        var textPath = Environment.CurrentDirectory + @"\wz.txt";
+                        if (!System.IO.File.Exists(textPath))
                         {
-                            path2 = Environment.CurrentDirectory + @"\awx.txt";
+                            textPath = Environment.CurrentDirectory + @"\awx.txt";
                         }
-                        using (StreamReader sr = new StreamReader(path2, Encoding.Default))//创建流化读取对象对象
+                        using (StreamReader sr = new StreamReader(textPath, Encoding.Default))//创建流化读取对象对象
                         {
                             args.Name = sr.ReadLine();//姓名
                             args.Gender = sr.ReadLine();//性别
