@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.Linq;
+using System.Threading;
 using System.Web;
 using System.Windows.Forms;
 using Xunit;
@@ -81,7 +82,7 @@ namespace dlyjfp.Tests
         }
 
         [Fact]
-        public void PrintTicketRefusesNoOrdersOrNoTicketConfig()
+        public void PrintTicketRefusesNoOrdersNoTicketConfigOrBadPrintset()
         {
             using (Client client = new Client(app.Url))
             {
@@ -89,10 +90,31 @@ namespace dlyjfp.Tests
                 Assert.Equal(201, (int)answer["code"]);
                 Assert.Equal("订单消息为空", (string)answer["msg"]);
 
+                answer = client.Ask(new { cmd = "printticket", reqid = "T3", printData = new[] { new { UUordernum = "ORD004" } }, printmoder = Moder(0), printset = "x" });
+                Assert.Equal(500, (int)answer["code"]);
+                Assert.StartsWith("系统错误:打印机设置错误:", (string)answer["msg"]);
+
                 answer = client.Ask(Ticket("T3", "[]", new { UUordernum = "ORD004" }));
                 Assert.Equal(201, (int)answer["code"]);
                 Assert.Equal("未定义门票设置！", (string)answer["msg"]);
             }
+        }
+
+        [Fact]
+        public void PrintTicketTwiceInOneSecondMarksEachRowPrinted()
+        {
+            string reqid = "S" + DateTime.Now.Ticks;
+            using (Client client = new Client(app.Url))
+            {
+                Thread.Sleep(1000 - DateTime.Now.Millisecond);
+                Printed.Texts(2, () =>
+                {
+                    client.Ask(Ticket(reqid + "a", Moder(0), new { UUordernum = "ORD005" }));
+                    client.Ask(Ticket(reqid + "b", Moder(0), new { UUordernum = "ORD006" }));
+                });
+            }
+            string sql = "select count(*) from printData where reqid like '" + reqid + "%' and taskState='打印成功' and printName='PDF'";
+            Assert.Equal(2L, new SQLiteCommand(sql, SQLiteClass.SQLiteconn).ExecuteScalar());
         }
 
         [Fact]

@@ -196,14 +196,14 @@ namespace DRALETRA.Platform.ISocket
                 MessageBox.Show("保存数据库出错！", "警告", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                 return;
             }
-            SQLiteDataReader sqlread = SQLiteClass.GetMessage("select UniqueId from printData where recTime = '" + recTime + "'", SQLiteClass.SQLiteconn);
+            SQLiteDataReader sqlread = SQLiteClass.GetMessage("select last_insert_rowid() as UniqueId", SQLiteClass.SQLiteconn);
             sqlread.Read();
             UniqueId = int.Parse(sqlread["UniqueId"].ToString());
+            sqlread.Close();
             foreach (var item in orderObj)
             {
                 printTicket(readerCmd.reqid, item, readerCmd.printmoder, readerCmd.printset, ref szTicketNo, readerCmd.req_u_id);
             }
-            sqlread.Close();
             response.code = 200;
             response.msg = "成功打印";
             response.reqid = readerCmd.reqid;
@@ -227,14 +227,14 @@ namespace DRALETRA.Platform.ISocket
                 MessageBox.Show("保存数据库出错！", "警告", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                 return;
             }
-            SQLiteDataReader sqlread = SQLiteClass.GetMessage("select UniqueId from printData where recTime = '" + recTime + "'", SQLiteClass.SQLiteconn);
+            SQLiteDataReader sqlread = SQLiteClass.GetMessage("select last_insert_rowid() as UniqueId", SQLiteClass.SQLiteconn);
             sqlread.Read();
             UniqueId = int.Parse(sqlread["UniqueId"].ToString());
+            sqlread.Close();
             for (int i = 0; i < readerCmd.data.Count; i++)
             {
                 printTicket(readerCmd.reqid, readerCmd.data[i], readerCmd.printmoder, readerCmd.printset, ref szTicketNo, readerCmd.req_u_id);
             }
-            sqlread.Close();
             response.code = 200;
             response.msg = "成功打印";
             response.reqid = readerCmd.reqid;
@@ -821,9 +821,9 @@ namespace DRALETRA.Platform.ISocket
                         printSet.printName = pd.DefaultPageSettings.PrinterSettings.PrinterName;
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-                    return null;
+                    throw new Exception("打印机设置错误:" + ex.Message, ex);
                 }
             }
             return printSet;
