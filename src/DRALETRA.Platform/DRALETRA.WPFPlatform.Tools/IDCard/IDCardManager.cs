@@ -37,8 +37,12 @@ namespace DRALETRA.WPFPlatform.Tools.IDCard
                     IIDCard idCard = GetIDCard();
                     idCard.ReadCard();
                 }
-                catch (Exception)
+                catch (Exception ex) when (!(ex is ThreadAbortException))
                 {
+                    if (this.OnError != null)
+                    {
+                        OnError(ex.Message);
+                    }
                 }
                 Thread.Sleep(500);
             }

@@ -189,6 +189,15 @@ namespace DRALETRA.WPFPlatform.Tools.IDCard
                         return;
                     }
                 }
+                else
+                {
+                    if (this.OnError != null)
+                    {
+                        OnError("设置大数据模式失败");
+                    }
+                    Syn_ClosePort(m_iPort);
+                    return;
+                }
             }
             else
             {

@@ -188,7 +188,7 @@ namespace DRALETRA.WPFPlatform.Tools.IDCard
             Image image = new Bitmap(selectPictureFile);
             MemoryStream stream = new MemoryStream();
             image.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
-            byte[] data = stream.GetBuffer();
+            byte[] data = stream.ToArray();
             stream.Close();
             stream.Dispose();
             image.Dispose();
